@@ -281,6 +281,7 @@ namespace Calleria.Tools.Common
                         {
                             unicode_smsContent = "@U" + unicode_smsContent;
                         }
+                        smsContent = unicode_smsContent;
                     }
                 }
 
@@ -708,7 +709,7 @@ namespace Calleria.Tools.Common
                 string body = "<html>" + Environment.NewLine;
                 body = body + "<body>" + Environment.NewLine;
                 body = body + "<table width=\"100%\">" + Environment.NewLine;
-                body = body + "<tr" + Environment.NewLine;
+                body = body + "<tr>" + Environment.NewLine;
                 body = body + "<td style=\"font-style:arial; color:maroon; font-weight:bold\">" + Environment.NewLine;
                 body = body + mailContent + "<br>" + Environment.NewLine;
                 if (attachedFiles != null)
