@@ -17,18 +17,23 @@ namespace ObsaRen
         [WebGet(UriTemplate = "LicenseUpdate", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         string LicenseUpdate();
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "XMLDataToExcel", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json)]
         objXMLDataToExcel XMLDataToExcel(objXMLDataToExcel oxte);
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "Alert", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json)]
         objAlert AlertProcess(objAlert oa);
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "SQLServiceStatus", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json)]
         objSQLService SQLServiceStatus(objSQLService oss);
 
+        [OperationContract]
         [WebGet(UriTemplate = "TakeBackup", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         string BackupRequest();
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "BackupFileAction", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json)]
         objBackupFileAction BackupFileAction(objBackupFileAction orcsbf);
 
@@ -56,6 +61,7 @@ namespace ObsaRen
         [WebGet(UriTemplate = "ServerInfo", RequestFormat = WebMessageFormat.Json, ResponseFormat = WebMessageFormat.Json)]
         objServerInformation ServerInformation();
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "objDownloadBackupFileResponce", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json)]
         objDownloadBackupFileResponce DownloadBackupFileResponce(objDownloadBackupFileResponce odbfr);
 
