@@ -20,15 +20,20 @@ namespace ObsaRen
 
         public string LicenseUpdate()
         {
+            objRegistrationMasterData ormd = new objRegistrationMasterData { Internet = InternetCommon.IsInternetAvailable(), OAR = new objActivationResponce() };
             try
             {
-                ServerIISGlobal.objRMD = new objRegistrationMasterData { Internet = InternetCommon.IsInternetAvailable(), OAR = RegistrationLicenseData.getData() };
+                ormd.OAR = RegistrationLicenseData.getData();
                 return "License updated";
             }
             catch (Exception ex)
             {
-                ServerIISGlobal.objRMD = new objRegistrationMasterData { Internet = InternetCommon.IsInternetAvailable(), OAR = new objActivationResponce(), ExceptionObj = new Exception(ex.Message) };
+                ormd.ExceptionObj = new Exception(ex.Message);
                 return ex.Message;
+            }
+            finally
+            {
+                ServerIISGlobal.objRMD = ormd;
             }
         }
 
@@ -50,8 +55,7 @@ namespace ObsaRen
         public objAlert AlertProcess(objAlert oa)
         {
             GlobalVariables.ReadINI();
-            common _common = new common();
-            sendSMS_Mail sender = new sendSMS_Mail(SQLConnection.getServerConnection(500), _common.getInstallPath());
+            sendSMS_Mail sender = new sendSMS_Mail(SQLConnection.getServerConnection(500), new common().getInstallPath());
             switch (oa.AlertType)
             {
                 case AlertType.SMS:
