@@ -100,7 +100,7 @@ namespace ObsaRen
                 string fileName = GlobalVariables.SQLDatabaseName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak";
                 SQLCMD.executeNonQuery("BACKUP DATABASE [" + GlobalVariables.SQLDatabaseName + "] TO DISK = N'" + Path.Combine(backupPath(), fileName).Replace("'", "''") + "'",
                     SQLConnection.getServerConnection(500), 500);
-                recordBackup(BackupIniSectionName.IISServer, "LastBackupFile", fileName);
+                recordBackup(BackupIniSectionName.IISServer, fileName);
                 return fileName;
             }
             catch (Exception ex)
@@ -165,7 +165,7 @@ namespace ObsaRen
         {
             try
             {
-                recordBackup(BackupIniSectionName.Download, "LastDownloadFile", odbfr.FileName);
+                recordBackup(BackupIniSectionName.Download, odbfr.FileName);
                 SetupConfigIni.write(odbfr.FileName, DateTime.Now.ToString(timeFormat), BackupIniSectionName.Download.ToString());
             }
             catch (Exception ex)
@@ -199,7 +199,7 @@ namespace ObsaRen
                 string section = BackupIniSectionName.Download.ToString();
                 return new objClientBackupDownloadStatus
                 {
-                    LastDownloadFile = SetupConfigIni.read("LastDownloadFile", section),
+                    LastDownloadFile = SetupConfigIni.read("LastBackupFile", section),
                     LastDownloadTime = SetupConfigIni.read("LastBackupTime", section),
                     PendingFileCount = pendingFiles().Count
                 };
@@ -221,9 +221,9 @@ namespace ObsaRen
                 .Where(f => SetupConfigIni.read(f, BackupIniSectionName.Download.ToString()).Length.Equals(0)).ToList() : new List<string>();
         }
 
-        private void recordBackup(BackupIniSectionName sectionName, string fileKey, string fileName)
+        private void recordBackup(BackupIniSectionName sectionName, string fileName)
         {
-            SetupConfigIni.write(fileKey, fileName, sectionName.ToString());
+            SetupConfigIni.write("LastBackupFile", fileName, sectionName.ToString());
             SetupConfigIni.write("LastBackupTime", DateTime.Now.ToString(timeFormat), sectionName.ToString());
         }
     }
