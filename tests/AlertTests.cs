@@ -17,12 +17,17 @@ namespace Calleria.Tests
         static AlertTests()
         {
             Directory.CreateDirectory(Files);
-            SQLCMD.executeNonQuery("insert into alert_sms_api values (1, 'Gateway', 'http://127.0.0.1:18082/send', 0, 0, 'UV', 0, 0, 'SENT', ''), " +
-                "(2, 'Hexa', 'http://127.0.0.1:18082/send?', 1, 1, 'DS', 1, 0, 'SENT', '')", Connection, 30);
-            SQLCMD.executeNonQuery("insert into alert_sms_api_argument_setting values (1, 1, 'Mobile', 'to', '@mobilenumber', 0, 0), " +
-                "(2, 1, 'Message', 'text', '@smscontent', 0, 0), (3, 2, 'Mobile', 'to', '@mobilenumber', 0, 0), (4, 2, 'Message', 'text', '@smscontent', 0, 1)", Connection, 30);
+            ConfigureGatewayAndMail(Connection);
+            SQLCMD.executeNonQuery("insert into alert_sms_api values (2, 'Hexa', 'http://127.0.0.1:18082/send?', 1, 1, 'DS', 1, 0, 'SENT', '')", Connection, 30);
+            SQLCMD.executeNonQuery("insert into alert_sms_api_argument_setting values (3, 2, 'Mobile', 'to', '@mobilenumber', 0, 0), (4, 2, 'Message', 'text', '@smscontent', 0, 1)", Connection, 30);
             SQLCMD.executeNonQuery("insert into alert_dnd_number_list values ('9123456780')", Connection, 30);
-            SQLCMD.executeNonQuery("insert into mailconfig values (1, 1, '127.0.0.1', 10025, 0, 'alerts@calleria.test', 'secret', 1)", Connection, 30);
+        }
+
+        internal static void ConfigureGatewayAndMail(string connection)
+        {
+            SQLCMD.executeNonQuery("insert into alert_sms_api values (1, 'Gateway', 'http://127.0.0.1:18082/send', 0, 0, 'UV', 0, 0, 'SENT', '')", connection, 30);
+            SQLCMD.executeNonQuery("insert into alert_sms_api_argument_setting values (1, 1, 'Mobile', 'to', '@mobilenumber', 0, 0), (2, 1, 'Message', 'text', '@smscontent', 0, 0)", connection, 30);
+            SQLCMD.executeNonQuery("insert into mailconfig values (1, 1, '127.0.0.1', 10025, 0, 'alerts@calleria.test', 'secret', 1)", connection, 30);
         }
 
         static sendSMS_Mail Sender()

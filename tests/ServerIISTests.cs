@@ -101,9 +101,7 @@ namespace Calleria.Tests
         [Fact]
         public void AlertSendsSmsAndMail()
         {
-            SQLCMD.executeNonQuery("insert into alert_sms_api values (1, 'Gateway', 'http://127.0.0.1:18082/send', 0, 0, 'UV', 0, 0, 'SENT', '')", Stock, 30);
-            SQLCMD.executeNonQuery("insert into alert_sms_api_argument_setting values (1, 1, 'Mobile', 'to', '@mobilenumber', 0, 0), (2, 1, 'Message', 'text', '@smscontent', 0, 0)", Stock, 30);
-            SQLCMD.executeNonQuery("insert into mailconfig values (1, 1, '127.0.0.1', 10025, 0, 'alerts@calleria.test', 'secret', 1)", Stock, 30);
+            AlertTests.ConfigureGatewayAndMail(Stock);
 
             JToken sms = Post("Alert", new { AlertType = 1, AlertSettingID = 21, SmsAPIId_ConfigMailId = 1, MobileNumber = "9876500001", Content = "Web alert", RequestSystem = "", ScriptAargumentValue = "" });
             JToken mail = Post("Alert", new

@@ -217,7 +217,8 @@ namespace ObsaRen
 
         private List<string> pendingFiles()
         {
-            return Directory.Exists(backupPath()) ? Directory.GetFiles(backupPath(), "*.bak").Select(f => Path.GetFileName(f)).OrderBy(f => f)
+            string path = backupPath();
+            return Directory.Exists(path) ? Directory.GetFiles(path, "*.bak").Select(f => Path.GetFileName(f)).OrderBy(f => f)
                 .Where(f => SetupConfigIni.read(f, BackupIniSectionName.Download.ToString()).Length.Equals(0)).ToList() : new List<string>();
         }
 
