@@ -222,6 +222,7 @@ class Handler(socketserver.BaseRequestHandler):
 
     def handle(self):
         self.conn = None
+        self.explicit = False
         while True:
             kind, payload = self.receive()
             if kind is None:
@@ -261,6 +262,7 @@ class Handler(socketserver.BaseRequestHandler):
         request = struct.unpack_from('<H', payload, struct.unpack_from('<I', payload)[0])[0]
         descriptor = struct.pack('<Q', 1)
         try:
+            self.explicit = request == 5
             if request == 5:
                 self.conn.execute('begin')
                 return token(0xE3, b'\x08\x08' + descriptor + b'\x00') + done()
@@ -299,6 +301,8 @@ class Handler(socketserver.BaseRequestHandler):
                 cursor = self.conn.execute(translate(sql), params)
                 out, count = result_set(cursor, self.declared) if cursor.description else (b'', max(cursor.rowcount, 0))
         except (sqlite3.Error, ValueError, KeyError) as ex:
+            if self.conn.in_transaction and not self.explicit:
+                self.conn.execute('rollback')
             return error(str(ex)) + (done(0x02) if kind == 0x01 else done(0x02, 0, 0xFE))
         if kind == 0x01:
             return out + done(0, count)
