@@ -86,6 +86,9 @@ namespace Calleria.Tests
             Assert.Equal("W3", SQLDT.dataTable("select oosl_order_no from online_order_save_log", Stock, 30).Rows[0][0]);
             Assert.True((bool)setting["OnlineOrderActivated"] && (bool)setting["CalleriaWOActivated"] && (bool)setting["CalleriaWODBConnected"]);
             Assert.Contains("Calleria Host Server Today Order Count", (string)setting["DashboardDetail"]);
+
+            SQLCMD.executeNonQuery("update WebOrder_Server_Setting set woss_active=0", Stock, 30);
+            Assert.False((bool)WaitFor("OOS", s => !(bool)s["CalleriaWOActivated"])["CalleriaWODBConnected"]);
         }
 
         [Fact]
@@ -125,12 +128,14 @@ namespace Calleria.Tests
             dt.Rows.Add("Rice");
             StringWriter xml = new StringWriter();
             dt.WriteXml(xml, System.Data.XmlWriteMode.WriteSchema);
-            string fileName = Path.Combine(Run, "stock.xls");
+            string fileName = Path.Combine(WebRoot, "Excel", "stock.xls");
 
-            JToken answer = Post("XMLDataToExcel", new { XMLData = xml.ToString(), FileName = fileName });
+            JToken answer = Post("XMLDataToExcel", new { XMLData = xml.ToString(), FileName = Path.Combine(Run, "stock.xls") });
 
             Assert.Equal(JTokenType.Null, answer["ExceptionObj"].Type);
+            Assert.Equal(fileName, (string)answer["FileName"]);
             Assert.Equal(new[] { "Stock", "Item", "Rice" }, File.ReadAllLines(fileName));
+            Assert.False(File.Exists(Path.Combine(Run, "stock.xls")));
             Assert.NotEqual(JTokenType.Null, Post("XMLDataToExcel", new { XMLData = "<broken", FileName = fileName })["ExceptionObj"].Type);
         }
 
@@ -161,6 +166,9 @@ namespace Calleria.Tests
             Assert.Equal(0, (int)status["PendingFileCount"]);
             Assert.Empty(Get("BackupPendingFile")["PendingFiles"]);
 
+            File.WriteAllText(Path.Combine(Run, "keep.bak"), "");
+            Post("BackupFileAction", new { FileName = Path.Combine(Run, "keep.bak") });
+            Assert.True(File.Exists(Path.Combine(Run, "keep.bak")));
             Assert.True((bool)Post("BackupFileAction", new { FileName = fileName })["Deleted"]);
             Assert.False(File.Exists(Path.Combine(WebRoot, "Backup", fileName)));
         }

@@ -208,6 +208,7 @@ namespace ObsaRen
             try
             {
                 bgw_oos_doWrokLog = "";
+                bgw_CalleriaWODBConnected = false;
 
                 dt_bgw_oos_Data = SQLDT.dataTable("select 'Calleria Web Order' as name, 0 as id, woss_active as active from WebOrder_Server_Setting " +
                                                     "union all(select a3s_name as name, a3s_id as id, " +

@@ -43,6 +43,8 @@ namespace ObsaRen
             {
                 DataTable dt = new DataTable();
                 dt.ReadXml(new StringReader(oxte.XMLData));
+                oxte.FileName = Path.Combine(new common().getInstallPath(), "Excel", Path.GetFileName(oxte.FileName));
+                Directory.CreateDirectory(Path.GetDirectoryName(oxte.FileName));
                 new SqlToExcel_Interop.SqlToExcel().DataTableToExcel(dt, oxte.FileName);
             }
             catch (Exception ex)
@@ -113,7 +115,7 @@ namespace ObsaRen
         {
             try
             {
-                File.Delete(Path.Combine(backupPath(), orcsbf.FileName));
+                File.Delete(Path.Combine(backupPath(), Path.GetFileName(orcsbf.FileName)));
                 orcsbf.Deleted = true;
             }
             catch (Exception ex)
