@@ -3,7 +3,9 @@
 
 Speaks TDS 7.4 (PRELOGIN without encryption, LOGIN7, SQL batches, RPC sp_executesql,
 transaction begin/commit/rollback) on 127.0.0.1:PORT and keeps each database (the login's
-Initial Catalog) in DATA_FOLDER/<name>.mdf, a SQLite file created from SCHEMA_SQL on first use.
+Initial Catalog) in DATA_FOLDER/<name>.mdf, a SQLite file created from SCHEMA_SQL on first use,
+in WAL mode so that, as under READ COMMITTED, a reader never holds up another connection's commit.
+A pooled connection's reset rolls back a transaction that its last user left open.
 The T-SQL that the program sends is rewritten where SQLite lacks it; sys.databases,
 sys.master_files and BACKUP DATABASE answer about those files.
 
@@ -43,6 +45,7 @@ def open_database(name):
     create = not os.path.exists(path)
     conn = sqlite3.connect(path, timeout=30, isolation_level=None)
     if create:
+        conn.execute('pragma journal_mode=wal')
         with open(SCHEMA) as f:
             ddl = re.sub(r'\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)', 'integer', f.read(), flags=re.I)
         ddl = re.sub(r'(n?varchar)\s*\((\d+|max)\)', r'\1 collate nocase', ddl, flags=re.I)
@@ -201,6 +204,8 @@ class Handler(socketserver.BaseRequestHandler):
             if not header:
                 return None, None
             kind = kind or header[0]
+            if header[1] & 0x08 and self.conn and self.conn.in_transaction:
+                self.conn.execute('rollback')
             payload += self.read(struct.unpack('>H', header[2:4])[0] - 8)
             if header[1] & 1:
                 return kind, payload
