@@ -11,11 +11,12 @@ sys.master_files and BACKUP DATABASE answer about those files.
 
 Usage: sqlserver.py PORT DATA_FOLDER SCHEMA_SQL
 """
-import datetime, glob, os, re, socketserver, sqlite3, struct, sys
+import datetime, glob, os, re, socketserver, sqlite3, struct, sys, threading
 
 PORT, DATA, SCHEMA = int(sys.argv[1]), sys.argv[2], sys.argv[3]
 COLLATION = bytes([0x09, 0x04, 0xD0, 0x00, 0x34])
 EPOCH = datetime.datetime(1900, 1, 1)
+CREATING = threading.Lock()
 STYLES = {'20': '%Y-%m-%d %H:%M:%S', '23': '%Y-%m-%d', '103': '%d/%m/%Y', '112': '%Y%m%d'}
 
 
@@ -42,14 +43,15 @@ def database_file(name):
 
 def open_database(name):
     path = database_file(name)
-    create = not os.path.exists(path)
-    conn = sqlite3.connect(path, timeout=30, isolation_level=None)
-    if create:
-        conn.execute('pragma journal_mode=wal')
-        with open(SCHEMA) as f:
-            ddl = re.sub(r'\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)', 'integer', f.read(), flags=re.I)
-        ddl = re.sub(r'(n?varchar)\s*\((\d+|max)\)', r'\1 collate nocase', ddl, flags=re.I)
-        conn.executescript(ddl)
+    with CREATING:
+        create = not os.path.exists(path)
+        conn = sqlite3.connect(path, timeout=30, isolation_level=None)
+        if create:
+            conn.execute('pragma journal_mode=wal')
+            with open(SCHEMA) as f:
+                ddl = re.sub(r'\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)', 'integer', f.read(), flags=re.I)
+            ddl = re.sub(r'(n?varchar)\s*\((\d+|max)\)', r'\1 collate nocase', ddl, flags=re.I)
+            conn.executescript(ddl)
     conn.execute("attach ':memory:' as sys")
     conn.execute('create table sys.databases (database_id integer, name text collate nocase)')
     conn.execute('create table sys.master_files (database_id integer, type_desc text collate nocase, physical_name text, size integer)')

@@ -78,7 +78,7 @@ namespace Calleria.Tests
             SQLCMD.executeNonQuery("insert into salesorder_header values (1, 1, 2026, 0, 'H1', getdate(), 0), (2, 1, 2026, 0, 'H2', getdate(), 0)", WebOrder, 30);
 
             string data = (string)WaitFor("OODB", d => ((string)d["OODBData"]).Contains("\"scriptid\":4"))["OODBData"];
-            JToken setting = Get("OOS");
+            JToken setting = WaitFor("OOS", s => (bool)s["CalleriaWODBConnected"]);
 
             Assert.Contains("{\"scriptid\":1,\"apiid\":5,\"datacount\":\"1/2\"", data);
             Assert.Contains("{\"scriptid\":3,\"apiid\":5,\"datacount\":\"1\"", data);
@@ -144,9 +144,12 @@ namespace Calleria.Tests
         {
             Assert.True((bool)Post("SQLServiceStatus", new { })["Running"]);
 
+            SetupConfigIni.write(WebRoot, "ServerIISBGStopped", "1", "InstallSettings");
+            WaitFor("ServerIISStatus", s => s.ToString().EndsWith("stopped"));
             SetupConfigIni.write(WebRoot, "SQLServerName", "127.0.0.1,1", "InstallSettings");
             JToken down = Post("SQLServiceStatus", new { });
             SetupConfigIni.write(WebRoot, "SQLServerName", "127.0.0.1,14330", "InstallSettings");
+            SetupConfigIni.write(WebRoot, "ServerIISBGStopped", "0", "InstallSettings");
 
             Assert.False((bool)down["Running"]);
             Assert.NotEqual(JTokenType.Null, down["ExceptionObj"].Type);
