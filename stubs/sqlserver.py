@@ -208,6 +208,7 @@ class Handler(socketserver.BaseRequestHandler):
             kind = kind or header[0]
             if header[1] & 0x08 and self.conn and self.conn.in_transaction:
                 self.conn.execute('rollback')
+                self.explicit = False
             payload += self.read(struct.unpack('>H', header[2:4])[0] - 8)
             if header[1] & 1:
                 return kind, payload
