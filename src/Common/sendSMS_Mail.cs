@@ -211,12 +211,12 @@ namespace Calleria.Tools.Common
                 }
 
                 string recipients = "";
-                string validMobile = "";
-                pv_Common.isValidMobileNumber(mobileNumber, 10, out validMobile, out recipients);
+                string inValidMobile = "";
+                pv_Common.isValidMobileNumber(mobileNumber, 10, out inValidMobile, out recipients);
 
                 string dndRemoveIndMobileNumber = "";
-                string dndremovemobileNumber = "";
-                pv_Common.isValidMobileNumber(dndNumber, 10, out dndremovemobileNumber, out dndRemoveIndMobileNumber);
+                string dndInValidMobileNumber = "";
+                pv_Common.isValidMobileNumber(dndNumber, 10, out dndInValidMobileNumber, out dndRemoveIndMobileNumber);
 
                 if (!dndRemoveIndMobileNumber.Trim().Equals(""))
                 {
@@ -224,8 +224,8 @@ namespace Calleria.Tools.Common
                 }
 
                 string _dndShareRemoveMobileNumber = "";
-                string _dndShareRemoveMobileNumber_dndshareValidmobile = "";
-                pv_Common.isValidMobileNumber(dnd_shareNumbers, 10, out _dndShareRemoveMobileNumber_dndshareValidmobile, out _dndShareRemoveMobileNumber);
+                string _dndShareInValidMobileNumber = "";
+                pv_Common.isValidMobileNumber(dnd_shareNumbers, 10, out _dndShareInValidMobileNumber, out _dndShareRemoveMobileNumber);
 
                 if (!_dndShareRemoveMobileNumber.Trim().Equals(""))
                 {
@@ -236,7 +236,7 @@ namespace Calleria.Tools.Common
 
                 if (recipients.Length.Equals(0))
                 {
-                    writeSendLog(SendLogType.sms, AlertSettingID, smsAPIName, smsAPIId, recipients, validMobile,
+                    writeSendLog(SendLogType.sms, AlertSettingID, smsAPIName, smsAPIId, recipients, inValidMobile,
                             dndNumberListCombined, "", smsContent,
                             "Mobile Number is empty", false, showMessageBox, null, skipLogTableInsert, resendLogId, requestSystem, ScriptAargumentValue);
                     return false;
@@ -370,7 +370,7 @@ namespace Calleria.Tools.Common
                     messageSendStatus = true;
                 }
 
-                writeSendLog(SendLogType.sms, AlertSettingID, smsAPIName, smsAPIId, recipients, validMobile,
+                writeSendLog(SendLogType.sms, AlertSettingID, smsAPIName, smsAPIId, recipients, inValidMobile,
                             dndNumberListCombined, "", _existing_smsContent,
                             resultString, messageSendStatus, showMessageBox, null, skipLogTableInsert, resendLogId, requestSystem, ScriptAargumentValue);
 
@@ -400,7 +400,7 @@ namespace Calleria.Tools.Common
             , string ScriptAargumentValue)
         {
             string strTo = "";
-            string strCc = "";
+            string strInValid = "";
             bool configError = false;
 
             mailSettingProperties mconfig = new mailSettingProperties(_sqlConnection, configMailId, out configError);
@@ -453,7 +453,7 @@ namespace Calleria.Tools.Common
                         strTo = strTo + ",«" + bccAddress + "»";
                     }
                     strTo = strTo.Replace(",,", ",");
-                    writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                    writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                     _mailValidateError, false, showMessageBox, null, skipLogTableInsert, resendLogId, requestSystem, ScriptAargumentValue);
                     return false;
                 }
@@ -462,21 +462,21 @@ namespace Calleria.Tools.Common
 
 
                 string validmail = "";
-                string validMailAddress = "";
-                pv_Common.IsValidEmail(toAddress, out validMailAddress, out validmail);
+                string inValidMailAddress = "";
+                pv_Common.IsValidEmail(toAddress, out inValidMailAddress, out validmail);
                 msg.To.Add(new MailAddress(validmail));
-                strCc = "«" + validMailAddress + "»";
+                strInValid = "«" + inValidMailAddress + "»";
                 strTo = "«" + validmail + "»";
 
                 if (!ccAddress.Trim().Equals(""))
                 {
-                    validMailAddress = "";
+                    inValidMailAddress = "";
                     validmail = "";
-                    pv_Common.IsValidEmail(ccAddress, out validMailAddress, out validmail);
+                    pv_Common.IsValidEmail(ccAddress, out inValidMailAddress, out validmail);
                     msg.CC.Add(new MailAddress(validmail));
-                    if (validMailAddress.Length > 0)
+                    if (inValidMailAddress.Length > 0)
                     {
-                        strCc = strCc + ",«" + validMailAddress + "»";
+                        strInValid = strInValid + ",«" + inValidMailAddress + "»";
                     }
                     if (validmail.Length > 0)
                     {
@@ -486,13 +486,13 @@ namespace Calleria.Tools.Common
 
                 if (!bccAddress.Trim().Equals(""))
                 {
-                    validMailAddress = "";
+                    inValidMailAddress = "";
                     validmail = "";
-                    pv_Common.IsValidEmail(bccAddress, out validMailAddress, out validmail);
+                    pv_Common.IsValidEmail(bccAddress, out inValidMailAddress, out validmail);
                     msg.Bcc.Add(new MailAddress(validmail));
-                    if (validMailAddress.Length > 0)
+                    if (inValidMailAddress.Length > 0)
                     {
-                        strCc = strCc + ",«" + validMailAddress + "»";
+                        strInValid = strInValid + ",«" + inValidMailAddress + "»";
                     }
                     if (validmail.Length > 0)
                     {
@@ -548,7 +548,7 @@ namespace Calleria.Tools.Common
                 msg.Dispose();
                 cl.Dispose();
 
-                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                 "Mail Send", true, showMessageBox, null, skipLogTableInsert, resendLogId, requestSystem, ScriptAargumentValue);
 
                 return true;
@@ -567,7 +567,7 @@ namespace Calleria.Tools.Common
                     strTo = strTo + ",«" + bccAddress + "»";
                 }
                 strTo = strTo.Replace(",,", ",");
-                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                                "", false, showMessageBox, ex, false, resendLogId, requestSystem, ScriptAargumentValue);
                 return false;
             }
@@ -584,7 +584,7 @@ namespace Calleria.Tools.Common
                     strTo = strTo + ",«" + bccAddress + "»";
                 }
                 strTo = strTo.Replace(",,", ",");
-                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                                "", false, showMessageBox, ex, false, resendLogId, requestSystem, ScriptAargumentValue);
                 return false;
             }
@@ -599,7 +599,7 @@ namespace Calleria.Tools.Common
             , List<Tuple<string, string>> Signature)
         {
             string strTo = "";
-            string strCc = "";
+            string strInValid = "";
 
             bool configError = false;
             mailSettingProperties mconfig = new mailSettingProperties(_sqlConnection, configMailId, out configError);
@@ -652,7 +652,7 @@ namespace Calleria.Tools.Common
                         strTo = strTo + ",«" + bccAddress + "»";
                     }
                     strTo = strTo.Replace(",,", ",");
-                    writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                    writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                     _mailValidateError, false, showMessageBox, null, skipLogTableInsert, resendLogId, requestSystem, ScriptAargumentValue);
                     return false;
                 }
@@ -662,21 +662,21 @@ namespace Calleria.Tools.Common
 
 
                 string validmail = "";
-                string validMailAddress = "";
-                pv_Common.IsValidEmail(toAddress, out validMailAddress, out validmail);
+                string inValidMailAddress = "";
+                pv_Common.IsValidEmail(toAddress, out inValidMailAddress, out validmail);
                 msg.To.Add(new MailAddress(validmail));
-                strCc = "«" + validMailAddress + "»";
+                strInValid = "«" + inValidMailAddress + "»";
                 strTo = "«" + validmail + "»";
 
                 if (!ccAddress.Trim().Equals(""))
                 {
-                    validMailAddress = "";
+                    inValidMailAddress = "";
                     validmail = "";
-                    pv_Common.IsValidEmail(ccAddress, out validMailAddress, out validmail);
+                    pv_Common.IsValidEmail(ccAddress, out inValidMailAddress, out validmail);
                     msg.CC.Add(new MailAddress(validmail));
-                    if (validMailAddress.Length > 0)
+                    if (inValidMailAddress.Length > 0)
                     {
-                        strCc = strCc + ",«" + validMailAddress + "»";
+                        strInValid = strInValid + ",«" + inValidMailAddress + "»";
                     }
                     if (validmail.Length > 0)
                     {
@@ -686,13 +686,13 @@ namespace Calleria.Tools.Common
 
                 if (!bccAddress.Trim().Equals(""))
                 {
-                    validMailAddress = "";
+                    inValidMailAddress = "";
                     validmail = "";
-                    pv_Common.IsValidEmail(bccAddress, out validMailAddress, out validmail);
+                    pv_Common.IsValidEmail(bccAddress, out inValidMailAddress, out validmail);
                     msg.Bcc.Add(new MailAddress(validmail));
-                    if (validMailAddress.Length > 0)
+                    if (inValidMailAddress.Length > 0)
                     {
-                        strCc = strCc + ",«" + validMailAddress + "»";
+                        strInValid = strInValid + ",«" + inValidMailAddress + "»";
                     }
                     if (validmail.Length > 0)
                     {
@@ -782,7 +782,7 @@ namespace Calleria.Tools.Common
                 msg.Dispose();
                 cl.Dispose();
 
-                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                 "Mail Send", true, showMessageBox, null, skipLogTableInsert, resendLogId, requestSystem, ScriptAargumentValue);
 
                 return true;
@@ -801,7 +801,7 @@ namespace Calleria.Tools.Common
                     strTo = strTo + ",«" + bccAddress + "»";
                 }
                 strTo = strTo.Replace(",,", ",");
-                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                                "", false, showMessageBox, ex, false, resendLogId, requestSystem, ScriptAargumentValue);
                 return false;
             }
@@ -818,7 +818,7 @@ namespace Calleria.Tools.Common
                     strTo = strTo + ",«" + bccAddress + "»";
                 }
                 strTo = strTo.Replace(",,", ",");
-                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strCc, "", mailSubject, mailContent,
+                writeSendLog(SendLogType.email, alertSettingId, mconfig.fromMail, configMailId, strTo, strInValid, "", mailSubject, mailContent,
                                "", false, showMessageBox, ex, false, resendLogId, requestSystem, ScriptAargumentValue);
                 return false;
             }
