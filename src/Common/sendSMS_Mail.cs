@@ -135,7 +135,7 @@ namespace Calleria.Tools.Common
                     {
                         if (exception != null)
                         {
-                            MessageBox.Show("Sending Failed. Check below the content." + Environment.NewLine + exception.Message.ToString(),
+                            MessageBox.Show("Sending Failed. Check below the content." + Environment.NewLine + exception.Message,
                                 "Calleria Soft", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                         else

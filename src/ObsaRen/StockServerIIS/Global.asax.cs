@@ -259,8 +259,7 @@ namespace ObsaRen
             {
                 dt_bgw_oodb_Data = null;
 
-                string query = sb.ToString();
-                dt_bgw_oodb_Data = SQLDT.dataTable(query, SQLConnection.getServerConnection(500), 500);
+                dt_bgw_oodb_Data = SQLDT.dataTable(sb.ToString(), SQLConnection.getServerConnection(500), 500);
             }
             catch (Exception ex)
             {
